@@ -1,0 +1,8 @@
+using Microsoft.Extensions.Caching.Memory;
+
+namespace Identity.Application.Configurations
+{
+    public class CacheConfiguration
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Identity.Application.IServices
+{
+	public interface IPasswordExpiryService
+	{
+		Task<int> ExpireOldPasswordsAsync();
+	}
+}

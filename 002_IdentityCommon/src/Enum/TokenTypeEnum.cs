@@ -1,0 +1,11 @@
+namespace Identity.Common.Enum
+{
+    /// <summary>
+    /// Starts at 1, so an unset value of 0 matches neither kind.
+    /// </summary>
+    public enum TokenTypeEnum
+    {
+        AccessToken = 1,
+        RefreshToken = 2
+    }
+}
