@@ -8,12 +8,17 @@ using Identity.Common.Services;
 using Identity.Domain.Entities;
 using Identity.Infrastructure.Context;
 using Identity.Infrastructure.Factory;
+using Identity.Infrastructure.IRepository.Base;
 using Identity.Infrastructure.IRepository.IRepository;
+using Identity.Infrastructure.Repository.Base;
 using Identity.Infrastructure.Repository.Repository;
+using Identity.Infrastructure.UnitOfWork;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using System.Security.Claims;
 
 
 namespace Identity.Application.Resolvers
@@ -24,6 +29,12 @@ namespace Identity.Application.Resolvers
         {
             services.AddScoped<IAuthService, AuthService>();
             services.AddScoped<ITokenHandler, TokenHandler>();
+            // The request's user, so TokenHandler is built from the caller's claims.
+            services.AddHttpContextAccessor();
+            services.AddScoped(provider => provider.GetRequiredService<IHttpContextAccessor>().HttpContext?.User ?? new ClaimsPrincipal());
+            services.AddScoped<IUnitOfWork, UnitOfWork>();
+            services.AddScoped(typeof(IBaseRepository<>), typeof(BaseRepository<>));
+            services.AddScoped<IPermissionPropertyService, PermissionPropertyService>();
             services.AddScoped<IUserService, UserService>();
             services.AddScoped<IEmailService, EmailService>();
             services.AddScoped<ISessionInvalidationService, SessionInvalidationService>();
@@ -62,9 +73,9 @@ namespace Identity.Application.Resolvers
             // This registers the hasher as a singleton, but ResolveServices registers it as
             // scoped. If both run, the later registration is the one resolved.
             services.AddSingleton<PasswordHasher<User>>();
-            // Transient lifetime gives each injection its own context. Two repositories in one
-            // request do not share change tracking or a SaveChanges call.
-            services.AddDbContext<AppDbContext>(options => options.UseMySQL(connString), ServiceLifetime.Transient);
+            // Scoped lifetime gives the request one context, shared by the unit of work and the
+            // user store, so their changes are tracked and saved together.
+            services.AddDbContext<AppDbContext>(options => options.UseMySQL(connString), ServiceLifetime.Scoped);
             return services;
         }
     }

@@ -371,6 +371,7 @@ namespace Identity.Application.Services
 
             #endregion
 
+            tenant.Partners.AddRange(partners.Except(tenant.Partners));
             UnitOfWork.TenantRepository.Update(tenant);
 
             var response = await UnitOfWork.Commit();
@@ -390,11 +391,7 @@ namespace Identity.Application.Services
 
         public async Task<ResponseDto<EmptyResponseDto>> MapTenantToPartner(string partnerId)
         {
-            return new ResponseDto<EmptyResponseDto>()
-            {
-                Code = (int)ActionStatusEnum.Error,
-                Message = "General failure"
-            };
+            return await MapTenantToPartners(new PartnersToTenantMappingRequestDto { PartnerIds = new List<string> { partnerId } });
         }
 
         public async Task<ResponseDto<List<TenantDto>>> GetFacilitiesByIdList(TenatnsIdsListDto request)
@@ -1221,8 +1218,6 @@ namespace Identity.Application.Services
         }
         private ExcelWorksheet GetSheet(IFormFile file)
         {
-            // EPPlus requires a license context to be set before any package is opened.
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
             ExcelWorksheet sheet;
             using (var stream = file.OpenReadStream())
             {
@@ -1374,7 +1369,7 @@ namespace Identity.Application.Services
         private void DeleteEmptyRows(ExcelWorksheet sheet)
         {
             var rowsCount = sheet.Dimension.Rows;
-            var colsCount = sheet.Columns.EndColumn;
+            var colsCount = sheet.Dimension.End.Column;
 
             for (int row = 2; row <= rowsCount; row++)
             {

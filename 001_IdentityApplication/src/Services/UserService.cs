@@ -1,6 +1,5 @@
 using Application.Utilities;
 using Identity.Application.Dto;
-using Identity.Application.Dto.AspNetUsers;
 using Identity.Application.Dto.GenericDto;
 using Identity.Application.Dto.UserDto;
 using Identity.Application.Dto.UserDtos;
@@ -9,7 +8,6 @@ using Identity.Application.Request;
 using Identity.Application.Services.Base;
 using Identity.Common.Dto;
 using Identity.Common.Enum;
-using Identity.Common.Helper;
 using Identity.Common.IServices;
 using Identity.Common.Settings;
 using Identity.Domain.Entities;

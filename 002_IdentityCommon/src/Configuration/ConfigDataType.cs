@@ -7,5 +7,6 @@ public enum ConfigDataType
     Bool, 
     Int, 
     String, 
-    Json
+    Json,
+    Enum
 }

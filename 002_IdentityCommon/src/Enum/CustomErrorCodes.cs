@@ -5,5 +5,6 @@ namespace Identity.Common.Enum;
 /// </summary>
 public enum CustomErrorCodes
 {
-    RoleCreationFailed = 600
+    RoleCreationFailed = 600,
+    BadRequestPermissionNotFound = 400
 }

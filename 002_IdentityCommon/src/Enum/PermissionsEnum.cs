@@ -11,6 +11,8 @@ public enum PermissionsEnum
     /// </summary>
     None = -1000,
     UnAuthorized = -1001,
+    EnableUnrestricted = -1002,
+    BypassPermissionCheck = -1003,
 
     /// <summary>
     /// The values are not contiguous; for example 1, 8 and 97 are absent.
@@ -68,6 +70,9 @@ public enum PermissionsEnum
     RePrint = 36,
     PackByAggregate = 37,
     PackByRemove = 38,
+    // The aliases stand just before the members they name; placed after them, ToString() of
+    // the member gives the alias's name.
+    SecureSupervisor = superadmin,
     /// <summary>
     /// Unlike its neighbours this name is lower-case. It is kept as written because the name may be
     /// used as a string.
@@ -114,6 +119,7 @@ public enum PermissionsEnum
     MO_SubmitDeliver = 71,
     MappingProductWithSku = 72,
 
+    AcceptShipmentWithExpiredShelfLife = AllowUserToAcceptExpiredItems,
     AllowUserToAcceptExpiredItems = 73,
     BlindReceive_Create = 74,
 

@@ -31,9 +31,9 @@ namespace WESAuthorization.CustomAttributes
             ClaimsPrincipal user = context.HttpContext.User;
 
             // Token permissions are claims whose type is the name of
-            // IdentityClaimsEnum.Permission; matching is exact and case-sensitive.
+            // IdentityClaimsEnum.Permissions; matching is exact and case-sensitive.
             List<string> tokenPermissionList = user.Claims
-                .Where(x => x.Type == nameof(IdentityClaimsEnum.Permission))
+                .Where(x => x.Type == nameof(IdentityClaimsEnum.Permissions))
                 .Select(x => x.Value)
                 .ToList();
 

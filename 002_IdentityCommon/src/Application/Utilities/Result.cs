@@ -49,7 +49,7 @@ public class Result : ResultBase
 
     public static Result UnprocessableEntity<TEnum>(TEnum @enum, params object[] args) where TEnum : Enum => new(false, LocalizerHelper.GetValue(@enum, args), 422);
 
-    public static Result UnprocessableEntity(string message) => new(false, message, 422);
+    public static Result UnprocessableEntity(string errorMessage) => new(false, errorMessage, 422);
     public static Result Unauthorized(string message, string? reasonCode = null) => new(false, message, 401, reasonCode);
     /// <summary>
     /// This returns 430, which is outside the standard HTTP codes, so clients must handle it

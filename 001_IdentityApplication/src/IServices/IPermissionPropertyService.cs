@@ -1,0 +1,6 @@
+namespace Identity.Application.IServices
+{
+    public interface IPermissionPropertyService
+    {
+    }
+}

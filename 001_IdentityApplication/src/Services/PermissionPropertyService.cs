@@ -1,0 +1,8 @@
+using Identity.Application.IServices;
+
+namespace Identity.Application.Services
+{
+    internal class PermissionPropertyService : IPermissionPropertyService
+    {
+    }
+}
