@@ -8,7 +8,10 @@ namespace Identity.Domain.Entities
         public string? FullName { get; set; }
         public string? OwnerId { get; set; }
         public DateTime RegistrationDate { get; set; }
-        public bool IsActive { get; set; }
+        /// <summary>
+        /// A new user is active unless deactivated.
+        /// </summary>
+        public bool IsActive { get; set; } = true;
         public PasswordState PasswordState { get; set; }
         public DateTime? LastPasswordChangedAt { get; set; }
         public DateTime? TempPasswordExpiresAt { get; set; }
