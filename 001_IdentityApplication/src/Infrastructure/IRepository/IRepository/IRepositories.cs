@@ -10,7 +10,7 @@ namespace Identity.Infrastructure.IRepository.IRepository
         Task<User?> GetByUserId(string userId, string? includeProperties = null);
         Task<User?> GetByUserName(string userName, string? includeProperties = null);
         /// <summary>
-        /// The user holding the superadmin permission.
+        /// The user holding the superadmin permission, the first registered where several do.
         /// </summary>
         Task<User?> GetSuperAdmin(string? includeProperties = null);
         IQueryable<User> GetUsersByOwnerId(string ownerId);

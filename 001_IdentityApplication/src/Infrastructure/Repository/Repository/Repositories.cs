@@ -21,7 +21,8 @@ namespace Identity.Infrastructure.Repository.Repository
             Query(includeProperties).FirstOrDefaultAsync(u => u.UserName == userName);
 
         public Task<User?> GetSuperAdmin(string? includeProperties = null) =>
-            Query(includeProperties).FirstOrDefaultAsync(u => u.Roles.Any(r => r.Permissions.Any(p => p.Name == nameof(PermissionsEnum.superadmin))));
+            Query(includeProperties).Where(u => u.Roles.Any(r => r.Permissions.Any(p => p.Name == nameof(PermissionsEnum.superadmin))))
+                .OrderBy(u => u.RegistrationDate).FirstOrDefaultAsync();
 
         public IQueryable<User> GetUsersByOwnerId(string ownerId) => DbSet.Where(u => u.OwnerId == ownerId);
 
