@@ -105,6 +105,16 @@ public class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
         return body.GetProperty("data").GetProperty("token").GetString()!;
     }
 
+    /// <summary>
+    /// The super admin's token for the seeded tenant; once the super admin holds roles of several
+    /// tenants, signing in gives a token of none, so the tenant is switched to.
+    /// </summary>
+    public async Task<string> SuperAdminToken()
+    {
+        var (_, body) = await Post($"api/Auth/switch-tenant?TenantId={SeedTenant}", null, await Token(SuperAdmin, SuperAdminPassword));
+        return body.GetProperty("data").GetProperty("token").GetString()!;
+    }
+
     public static List<string> Claims(string token, string type) =>
         new JwtSecurityTokenHandler().ReadJwtToken(token).Claims.Where(c => c.Type == type).Select(c => c.Value).ToList();
 

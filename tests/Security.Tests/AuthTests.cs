@@ -109,7 +109,7 @@ public class AuthTests(ApiFactory api)
     [Fact]
     public async Task Register_makes_a_user_of_the_tenant_who_signs_in_and_needs_the_permission()
     {
-        var superToken = await api.Token(ApiFactory.SuperAdmin, ApiFactory.SuperAdminPassword);
+        var superToken = await api.SuperAdminToken();
         var userName = ApiFactory.NewName();
         var request = new { userName, email = userName + "@test.example", password = Password, tenantId = ApiFactory.SeedTenant };
 
@@ -152,7 +152,7 @@ public class AuthTests(ApiFactory api)
     public async Task Reset_password_gives_a_temporary_password_and_clears_the_lockout()
     {
         var user = await NewUser(u => u.LockoutEnd = DateTimeOffset.UtcNow.AddMinutes(10));
-        var superToken = await api.Token(ApiFactory.SuperAdmin, ApiFactory.SuperAdminPassword);
+        var superToken = await api.SuperAdminToken();
 
         var (status, body) = await api.Post("api/Auth/reset-password/user", new { username = user.UserName, secretKey = "<RESET_PASSWORD_SECRET_KEY>" }, superToken);
 
