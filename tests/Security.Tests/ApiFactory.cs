@@ -186,9 +186,12 @@ public class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
     public Task<User?> FindUser(string userName) =>
         Db(context => context.Users.AsNoTracking().FirstOrDefaultAsync(u => u.UserName == userName));
 
-    public void Stop(ApiFactory restarted)
+    /// <summary>
+    /// Stops another host of the services, and points LocalizerHelper back at this one's.
+    /// </summary>
+    public void Stop(IDisposable host)
     {
-        restarted.Dispose();
+        host.Dispose();
         LocalizerHelper.ServiceProvider = Services;
     }
 }
