@@ -35,8 +35,6 @@ namespace Identity.Infrastructure.Context
                 partner => partner.HasOne<Tenant>().WithMany().HasForeignKey("PartnerId"),
                 tenant => tenant.HasOne<Tenant>().WithMany().HasForeignKey("TenantId"),
                 join => join.HasKey("TenantId", "PartnerId"));
-            builder.Entity<Permission>().Property(p => p.Name).HasMaxLength(256);
-            builder.Entity<Permission>().HasIndex(p => p.Name).IsUnique();
             builder.Entity<ApiSecretPermission>().HasKey(x => new { x.ApiSecretId, x.PermissionId });
             builder.Entity<AppConfiguration>().HasKey(x => x.Key);
         }
