@@ -183,6 +183,17 @@ public class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
         return user;
     });
 
+    /// <summary>
+    /// Changes the stored user; a new user name is normalized as the program stores it.
+    /// </summary>
+    public Task<User> ChangeUser(User user, Action<User> change) => Db(async context =>
+    {
+        var stored = await context.Users.SingleAsync(u => u.Id == user.Id);
+        change(stored);
+        stored.NormalizedUserName = stored.UserName!.ToUpperInvariant();
+        return stored;
+    });
+
     public Task<User?> FindUser(string userName) =>
         Db(context => context.Users.AsNoTracking().FirstOrDefaultAsync(u => u.UserName == userName));
 

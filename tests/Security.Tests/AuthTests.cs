@@ -21,14 +21,7 @@ public class AuthTests(ApiFactory api)
     private async Task<User> NewUser(Action<User>? change = null)
     {
         var user = await api.NewUser(Password, await api.NewTenantRole(PermissionsEnum.ItemView));
-        if (change != null)
-            await api.Db(async context =>
-            {
-                var stored = await context.Users.SingleAsync(u => u.Id == user.Id);
-                change(stored);
-                return stored;
-            });
-        return user;
+        return change == null ? user : await api.ChangeUser(user, change);
     }
 
     [Fact]

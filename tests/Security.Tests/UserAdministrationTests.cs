@@ -103,14 +103,6 @@ public class UserAdministrationTests(ApiFactory api)
         return role;
     });
 
-    private Task<User> Change(User user, Action<User> change) => api.Db(async c =>
-    {
-        var stored = await c.Users.SingleAsync(u => u.Id == user.Id);
-        change(stored);
-        stored.NormalizedUserName = stored.UserName!.ToUpperInvariant();
-        return stored;
-    });
-
     [Fact]
     public async Task Role_lookups_filter_sort_page_and_mark_what_is_checked()
     {
@@ -187,7 +179,7 @@ public class UserAdministrationTests(ApiFactory api)
         Assert.Equal(HttpStatusCode.OK, (await api.Login(user.UserName!, Password)).Status);
 
         Assert.Equal("User account is not locked", (await As(token, s => s.UnlockUser(user.Id))).Message);
-        await Change(user, u => u.LockoutEnd = DateTimeOffset.UtcNow.AddMinutes(10));
+        await api.ChangeUser(user, u => u.LockoutEnd = DateTimeOffset.UtcNow.AddMinutes(10));
         Assert.Equal(1, (await As(token, s => s.UnlockUser(user.Id))).Code);
         Assert.Equal(HttpStatusCode.OK, (await api.Login(user.UserName!, Password)).Status);
     }
@@ -225,9 +217,9 @@ public class UserAdministrationTests(ApiFactory api)
         var prefix = ApiFactory.NewName("q")[..7];
         var users = new List<User>();
         foreach (var suffix in new[] { "a", "b", "c" })
-            users.Add(await Change(await api.NewUser(Password, managed), u => u.UserName = prefix + suffix));
-        await Change(users[2], u => u.LockoutEnd = DateTimeOffset.UtcNow.AddHours(1));
-        await Change(users[1], u => u.IsActive = false);
+            users.Add(await api.ChangeUser(await api.NewUser(Password, managed), u => u.UserName = prefix + suffix));
+        await api.ChangeUser(users[2], u => u.LockoutEnd = DateTimeOffset.UtcNow.AddHours(1));
+        await api.ChangeUser(users[1], u => u.IsActive = false);
 
         var page = (await As(token, s => s.GetUsers(new UsersParamter { UserName = prefix, SortBy = "username", SortType = "desc", PageNumber = 1, PageSize = 2 }))).Data;
         Assert.Equal(3, page.TotalCount);
