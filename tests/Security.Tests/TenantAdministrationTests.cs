@@ -139,7 +139,8 @@ public class TenantAdministrationTests(ApiFactory api)
         var (token, role) = await Manager();
         var second = await api.NewTenantRole(PermissionsEnum.ItemView);
 
-        Assert.Equal("Main Owner", (await As(token, s => s.GetById(role.TenantId!))).Data.OwnerName);
+        var found = await As(token, s => s.GetById(role.TenantId!));
+        Assert.Equal((1, "Main Owner"), (found.Code, found.Data.OwnerName));
         Assert.Equal(2, (await As(token, s => s.GetById("0000000000000"))).Code);
         Assert.Contains((await As(token, s => s.GetTenants())).Data, t => t.Id == second.TenantId);
         Assert.Equal(ApiFactory.SeedOwner, (await As(token, s => s.GetOwnerByTenantId(role.TenantId!))).Data.OwnerId);

@@ -67,6 +67,8 @@ public class UserAdministrationTests(ApiFactory api)
         Assert.Equal("User isn't manager on this tenant", report.Reasons.Single(r => r.TenantId == unmanaged.TenantId).Reason);
         Assert.Equal(["ItemView"], await api.Db(c => c.Roles.Where(r => r.TenantId == first.TenantId && r.Name == second.Name).SelectMany(r => r.Permissions.Select(p => p.Name)).ToListAsync()));
         Assert.Equal(400, (await As(token, s => s.AddRole(new RoleCreateRequestDto { Name = "x", PermissionsIds = ["999999"], TenantId = [first.TenantId!] }))).HttpStatusCode);
+        var noTenant = await As(token, s => s.AddRole(new RoleCreateRequestDto { Name = "x", PermissionsIds = [itemView], TenantId = ["0000000000000"] }));
+        Assert.Equal((400, "A permission or tenant of the request was not found"), (noTenant.HttpStatusCode, noTenant.Message));
     }
 
     [Fact]

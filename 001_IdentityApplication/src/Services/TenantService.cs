@@ -137,6 +137,7 @@ namespace Identity.Application.Services
             }
             return new ResponseDto<TenantDto>()
             {
+                Code = (int)ActionStatusEnum.Success,
                 Data = new TenantDto()
                 {
                     Id = tenant.Id,
