@@ -68,12 +68,17 @@ public class AuthTests(ApiFactory api)
     }
 
     [Fact]
-    public async Task A_refresh_token_gives_a_new_access_token_and_a_forged_one_is_refused()
+    public async Task A_refresh_token_gives_a_new_access_token_and_a_forged_expired_or_access_one_is_refused()
     {
         var user = await NewUser();
-        var refreshToken = (await api.Login(user.UserName!, Password)).Body.GetProperty("data").GetProperty("refreshToken").GetString();
+        var login = (await api.Login(user.UserName!, Password)).Body.GetProperty("data");
+        var refreshToken = login.GetProperty("refreshToken").GetString();
         var forged = new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken(claims: new JwtSecurityToken(refreshToken).Claims,
             signingCredentials: new SigningCredentials(new SymmetricSecurityKey(Encoding.UTF8.GetBytes(new string('k', 40))), SecurityAlgorithms.HmacSha256)));
+        var settings = api.Services.GetRequiredService<IConfiguration>().GetSection("JWTSettings");
+        var expired = new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken(settings["Issuer"], settings["Audience"],
+            new JwtSecurityToken(refreshToken).Claims.Where(c => c.Type is not ("exp" or "iss" or "aud" or "nbf")), DateTime.UtcNow.AddHours(-2), DateTime.UtcNow.AddHours(-1),
+            new SigningCredentials(new SymmetricSecurityKey(Encoding.UTF8.GetBytes(settings["Key"]!)), SecurityAlgorithms.HmacSha256)));
 
         var (status, body) = await api.Post("api/Auth/GetNewAccessToken", new { refreshToken });
 
@@ -81,13 +86,16 @@ public class AuthTests(ApiFactory api)
         Assert.Equal(["ItemView"], ApiFactory.Claims(body.GetProperty("data").GetProperty("accessToken").GetString()!, "Permissions"));
         Assert.Equal(HttpStatusCode.UnprocessableEntity, (await api.Post("api/Auth/GetNewAccessToken", new { refreshToken = "" })).Status);
         Assert.Equal(HttpStatusCode.UnprocessableEntity, (await api.Post("api/Auth/GetNewAccessToken", new { refreshToken = forged })).Status);
+        Assert.Equal(HttpStatusCode.UnprocessableEntity, (await api.Post("api/Auth/GetNewAccessToken", new { refreshToken = expired })).Status);
+        Assert.Equal(HttpStatusCode.UnprocessableEntity, (await api.Post("api/Auth/GetNewAccessToken", new { refreshToken = login.GetProperty("token").GetString() })).Status);
     }
 
     [Fact]
-    public async Task Switch_tenant_gives_a_token_for_that_tenant_with_its_permissions()
+    public async Task Switch_tenant_gives_a_token_for_that_tenant_with_its_permissions_and_only_to_the_user_tenants()
     {
         var first = await api.NewTenantRole(PermissionsEnum.OutboundView);
         var second = await api.NewTenantRole(PermissionsEnum.ItemView, PermissionsEnum.ProductView);
+        var foreign = await api.NewTenantRole(PermissionsEnum.ItemView);
         var user = await api.NewUser(Password, first, second);
         var token = await api.Token(user.UserName!, Password);
 
@@ -97,6 +105,7 @@ public class AuthTests(ApiFactory api)
         var switched = body.GetProperty("data").GetProperty("token").GetString()!;
         Assert.Equal(second.TenantId, ApiFactory.Claims(switched, "TenantId").Single());
         Assert.Equal(["ItemView", "ProductView"], ApiFactory.Claims(switched, "Permissions").Order());
+        Assert.Equal(HttpStatusCode.UnprocessableEntity, (await api.Post($"api/Auth/switch-tenant?TenantId={foreign.TenantId}", null, token)).Status);
     }
 
     [Fact]
@@ -179,7 +188,7 @@ public class AuthTests(ApiFactory api)
     }
 
     [Fact]
-    public async Task A_registered_server_gets_a_token_signed_with_the_oauth_settings()
+    public async Task A_registered_server_gets_a_token_signed_with_the_oauth_settings_while_active()
     {
         var (_, registered) = await api.Post("api/Auth/Server/RegisterApiServer", new { clientName = "warehouse", permissionIds = new[] { (int)PermissionsEnum.ItemView } });
         var clientId = registered.GetProperty("data").GetProperty("clientId").GetString();
@@ -199,5 +208,7 @@ public class AuthTests(ApiFactory api)
         Assert.Equal("Server", claims.Single(c => c.Type == "ClientType").Value);
         Assert.Equal("ItemView", claims.Single(c => c.Type == "Permissions").Value);
         Assert.Equal(HttpStatusCode.UnprocessableEntity, (await api.Post("api/Auth/Server/Token", new { clientId, clientSecret = clientSecret + "x" })).Status);
+        await api.Db(async c => (await c.ApiSecrets.SingleAsync(s => s.Id == Guid.Parse(clientId!))).IsActive = false);
+        Assert.Equal(HttpStatusCode.UnprocessableEntity, (await api.Post("api/Auth/Server/Token", new { clientId, clientSecret })).Status);
     }
 }

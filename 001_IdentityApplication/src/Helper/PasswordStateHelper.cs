@@ -43,14 +43,13 @@ public static class PasswordStateHelper
         if (state != PasswordState.Normal || lastPasswordChangedAt == null)
             return null;
 
-        // Expiry is counted 90 days from the change date, with the time of day dropped. A change
-        // on day 0 expires on day 90.
-        var expiryDate = lastPasswordChangedAt.Value.AddDays(90).Date;
+        // Expiry is counted expiryMonths months from the change date, with the time of day dropped.
+        var expiryDate = lastPasswordChangedAt.Value.AddMonths(expiryMonths).Date;
         var today = DateTime.UtcNow.Date;
         var daysRemaining = (int)(expiryDate - today).TotalDays;
 
-        // On day 87, 3 days remain and a warning is shown. On day 90, 0 remain and no warning is
-        // shown.
+        // Three days before the expiry date a warning is shown. On that date, 0 remain and no
+        // warning is shown.
         if (daysRemaining <= 3 && daysRemaining > 0)
             return $"Your password will expire in {daysRemaining} day(s).";
 

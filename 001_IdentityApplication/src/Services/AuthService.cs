@@ -124,6 +124,7 @@ namespace Identity.Application.Services
                 if (!claimResult.Succeeded)
                 {
                     scope.Dispose();
+                    return new ResponseDto<EmptyResponseDto>() { Data = null, Message = "Creation Failed!", Code = (int)Response.BadRequest };
                 }
                 scope.Complete();
             }
@@ -188,6 +189,11 @@ namespace Identity.Application.Services
                 return Result.UnprocessableEntity("Invalid Refresh Token");
             }
 
+            if (!refreshTokenClaims.Any(x => x.Type == "TokenType" && x.Value == TokenTypeEnum.RefreshToken.ToString()))
+            {
+                return Result.UnprocessableEntity("Invalid Refresh Token");
+            }
+
             var jwtSecurityToken = new JwtSecurityToken(request.RefreshToken);
             var newRefreshToken = request.RefreshToken;
             var userId = refreshTokenClaims.FirstOrDefault(x => x.Type == IdentityClaimsEnum.UserId.ToString())!.Value;
@@ -206,8 +212,8 @@ namespace Identity.Application.Services
             }
             var owner = await UnitOfWork.OwnerRepository.GetByTenantId(tenantId);
 
-            bool passwordExpired = user.LastPasswordChangedAt.HasValue &&
-                           (DateTime.UtcNow - user.LastPasswordChangedAt.Value).TotalDays >= 90;
+            bool passwordExpired = _config.Get(AppConfigKey.PasswordPolicy.ExpiryEnabled) && user.LastPasswordChangedAt.HasValue &&
+                           user.LastPasswordChangedAt.Value.AddMonths(_config.Get(AppConfigKey.PasswordPolicy.ExpiryMonths)) <= DateTime.UtcNow;
 
             if (passwordExpired)
             {
@@ -218,7 +224,7 @@ namespace Identity.Application.Services
 
             if (jwtSecurityToken.ValidTo <= DateTime.UtcNow)
             {
-                newRefreshToken = CreateJwt(CreateRefreshTokenClaims(userId, tenantId), JWTSettings.RefreshTokenTokenDurationInHours);
+                newRefreshToken = CreateJwt(CreateRefreshTokenClaims(userId, tenantId), JWTSettings.RefreshTokenTokenDurationInHours * 60);
             }
             var refreshTokenResponse = new RefreshTokenResponseDto
             {
@@ -327,7 +333,7 @@ namespace Identity.Application.Services
                 return Result.UnprocessableEntity("It's either this user doesn't exist or the password is wrong");
             }
             var tenant = await UnitOfWork.TenantRepository.GetByTenantId(tenantId);
-            if (tenant == null)
+            if (tenant == null || !user.Roles.Any(r => r.TenantId == tenantId))
             {
                 return Result.UnprocessableEntity("No Data Found");
             }
@@ -400,12 +406,13 @@ namespace Identity.Application.Services
             {
                 userIdClaim,
                 tenantIdClaim,
+                new Claim("TokenType", TokenTypeEnum.RefreshToken.ToString()),
             };
 
             return claims;
         }
 
-        private string CreateJwt(List<Claim> claims, int expirationTimeInHours)
+        private string CreateJwt(List<Claim> claims, int expirationTimeInMinutes)
         {
 
             var key = new SymmetricSecurityKey(System.Text.Encoding.UTF8.GetBytes(JWTSettings.Key));
@@ -418,7 +425,7 @@ namespace Identity.Application.Services
                 issuer,
                 audience,
                 claims: claims,
-                expires: DateTime.Now.AddMinutes(expirationTimeInHours),
+                expires: DateTime.Now.AddMinutes(expirationTimeInMinutes),
                 signingCredentials: signingCredentials);
             return new JwtSecurityTokenHandler().WriteToken(token);
         }
@@ -442,14 +449,14 @@ namespace Identity.Application.Services
             response.OwnerId = owner.Id;
             response.UserId = user.Id;
             response.UserName = user.UserName!;
-            response.RefreshToken = CreateJwt(CreateRefreshTokenClaims(user.Id, tenantId), JWTSettings.RefreshTokenTokenDurationInHours);
+            response.RefreshToken = CreateJwt(CreateRefreshTokenClaims(user.Id, tenantId), JWTSettings.RefreshTokenTokenDurationInHours * 60);
             response.FullName = user.FullName!;
             response.CountryCode = CountryCode;
             response.Type = stakeholderType;
 
             response.ForcePasswordReset = PasswordStateHelper.RequiresReset(user.PasswordState);
             response.PasswordStateMessage = PasswordStateHelper.GetMessage(user.PasswordState);
-            int expiryMonths = _configuration.GetValue<int>("PasswordPolicy:ExpiryMonths", 3);
+            int expiryMonths = _config.Get(AppConfigKey.PasswordPolicy.ExpiryMonths);
             response.Notification = PasswordStateHelper.GetExpiryNotification(user.PasswordState, user.LastPasswordChangedAt, expiryMonths);
 
             return response;
@@ -467,8 +474,7 @@ namespace Identity.Application.Services
                 ValidIssuer = JWTSettings.Issuer,
                 ValidateAudience = !string.IsNullOrEmpty(JWTSettings.Audience),
                 ValidAudience = JWTSettings.Audience,
-                // Expired refresh tokens are renewed by the caller, so lifetime is not enforced here.
-                ValidateLifetime = false
+                ValidateLifetime = true
             };
             jwtTokenHandler.ValidateToken(jwt, validationParameters, out var validatedToken);
             var token = (JwtSecurityToken)validatedToken;
@@ -535,7 +541,7 @@ namespace Identity.Application.Services
                             $"{nameof(ApiSecret.ApiSecretPermissions)}.{nameof(ApiSecretPermission.Permission)}");
 
                 var isValid = _apiSecretHelper.VerifySecret(request.ClientSecret, apiSecret?.HashedSecret ?? string.Empty);
-                if (apiSecret == null || !isValid)
+                if (apiSecret == null || !isValid || !apiSecret.IsActive)
                 {
                     return Result.UnprocessableEntity("Invalid client Id or client Secret.");
                 }
