@@ -72,7 +72,7 @@ public class UserAdministrationTests(ApiFactory api)
     }
 
     [Fact]
-    public async Task EditRole_replaces_the_view_permissions_keeps_the_others_audits_and_invalidates_sessions()
+    public async Task EditRole_replaces_the_view_permissions_keeps_the_others_audits_and_invalidates_sessions_within_the_tenant()
     {
         var (token, _, managed) = await Manager();
         var hidden = ApiFactory.NewName("perm");
@@ -96,6 +96,9 @@ public class UserAdministrationTests(ApiFactory api)
         Assert.Equal(("Added Permissions", "OutboundView"), (metaData[0].GetProperty("Name").GetString(), metaData[0].GetProperty("Value").GetProperty("1").GetString()));
         Assert.Equal(("Deleted Permissions", "ItemView"), (metaData[1].GetProperty("Name").GetString(), metaData[1].GetProperty("Value").GetProperty("1").GetString()));
         Assert.False((await As(token, s => s.EditRole(new RoleEditRequestDto { RoleId = role.Id, Name = managed.Name!, TenantId = managed.TenantId!, PermissionsIds = [outboundView] }))).Success);
+        var foreign = await api.NewTenantRole(PermissionsEnum.ItemView);
+        Assert.False((await As(token, s => s.EditRole(new RoleEditRequestDto { RoleId = foreign.Id, Name = "taken over", TenantId = managed.TenantId!, PermissionsIds = [outboundView] }))).Success);
+        Assert.Equal(foreign.Name, await api.Db(c => c.Roles.Where(r => r.Id == foreign.Id).Select(r => r.Name).SingleAsync()));
     }
 
     private Task<Role> AddRole(string tenantId, string name, string description) => api.Db(async c =>
@@ -152,21 +155,23 @@ public class UserAdministrationTests(ApiFactory api)
     }
 
     [Fact]
-    public async Task EditUser_replaces_details_and_roles_and_audits_the_changes()
+    public async Task EditUser_replaces_details_and_the_tenant_roles_and_audits_the_changes()
     {
         var (token, _, managed) = await Manager();
         var second = await AddRole(managed.TenantId!, "second", "Second role");
-        var user = await api.NewUser(Password, managed);
+        var elsewhere = await api.NewTenantRole(PermissionsEnum.ItemView);
+        var user = await api.NewUser(Password, managed, elsewhere);
 
         var result = await As(token, s => s.EditUser(new UserUpdateDto { FullName = "Renamed", Email = user.Email!, RolesIds = [second.Id] }, user.UserName!));
 
         Assert.Equal(1, result.Code);
-        Assert.Equal([second.Id], await api.Db(c => c.Users.Where(u => u.Id == user.Id).SelectMany(u => u.Roles.Select(r => r.Id)).ToListAsync()));
+        Assert.Equal(new[] { second.Id, elsewhere.Id }.Order(), (await api.Db(c => c.Users.Where(u => u.Id == user.Id).SelectMany(u => u.Roles.Select(r => r.Id)).ToListAsync())).Order());
         Assert.Equal("Renamed", (await api.FindUser(user.UserName!))!.FullName);
         var metaData = System.Text.Json.JsonDocument.Parse(await api.Db(c => c.AuditTrails.Where(a => a.UserId == user.Id && a.TypeOfEvent == AuditEventType.EditUser).Select(a => a.MetaDataJson!).SingleAsync())).RootElement;
         Assert.Equal("Renamed", metaData[0].GetProperty("Value").GetProperty("new").GetString());
         Assert.Equal(("Added Roles", "Second role"), (metaData[1].GetProperty("Name").GetString(), metaData[1].GetProperty("Value").GetProperty("1").GetString()));
         Assert.Equal(("Deleted Roles", "test role"), (metaData[2].GetProperty("Name").GetString(), metaData[2].GetProperty("Value").GetProperty("1").GetString()));
+        Assert.Single(metaData[2].GetProperty("Value").EnumerateObject());
     }
 
     [Fact]
@@ -210,6 +215,8 @@ public class UserAdministrationTests(ApiFactory api)
         Assert.Equal(user.Id + "." + withoutDefault.TenantId, created.Name);
         Assert.Equal(await api.Db(c => c.Permissions.CountAsync()), created.Permissions.Count);
         Assert.Equal("the ownerId of tenant not equal the owner id of the user", (await As(token, s => s.AssignUserToTenants(Request(foreign.Id)))).Message);
+        var failedFirst = new AssignUserToTenantRequest { MappingUserToTenants = [Request(foreign.Id).MappingUserToTenants[0], Request((await api.NewTenantRole(PermissionsEnum.ItemView)).TenantId!).MappingUserToTenants[0]] };
+        Assert.False((await As(token, s => s.AssignUserToTenants(failedFirst))).Success);
     }
 
     [Fact]
@@ -256,6 +263,8 @@ public class UserAdministrationTests(ApiFactory api)
         Assert.True((await As(token, s => s.IsUserAllowedToAcceptExpiredItems(user.UserName!, Password))).Data);
         Assert.Equal("UsersNotExist", (await As(token, s => s.IsUserAllowedToAcceptExpiredItems(user.UserName!, "Wrong0rd!"))).Message);
         Assert.Equal("PermissionNotUnderUser", (await As(token, s => s.IsUserAllowedToAcceptExpiredItems(plain.UserName!, Password))).Message);
+        await api.ChangeUser(user, u => u.IsActive = false);
+        Assert.False((await As(token, s => s.IsUserAllowedToAcceptExpiredItems(user.UserName!, Password))).Data);
         Assert.Equal([role.TenantId], (await As(token, s => s.GetUserTenantsByPermission(user.Id, "AllowUserToAcceptExpiredItems"))).Data);
     }
 }

@@ -310,7 +310,7 @@ namespace Identity.Application.Services
             Role? role = await UnitOfWork.RoleRepository.GetByRoleId(request.RoleId, "Permissions");
 
             #region validation
-            if (role == null)
+            if (role == null || role.TenantId != request.TenantId)
                 return Result.UnprocessableEntity("Role doesn't exist!");
 
             if (await UnitOfWork.RoleRepository.IsThereAnotherRoleWithTheSameNameExist(request.RoleId, request.Name, request.TenantId))
@@ -578,12 +578,13 @@ namespace Identity.Application.Services
             User? editedUser = await UnitOfWork.UserRepository.GetByUserName(userName, "Roles");
 
             List<string> newRoles = rolesToAdd.Except(user.Roles).Select(role => role.Description).ToList();
-            List<string> deletedRoles = user.Roles.Except(rolesToAdd).Select(role => role.Description).ToList();
+            List<string> deletedRoles = user.Roles.Where(role => role.TenantId == TokenHandler.TenantId).Except(rolesToAdd).Select(role => role.Description).ToList();
 
            string? metaData = PrepareMetaDataForEditUserAudit(user, request, newRoles, deletedRoles);
 
+            List<Role> otherTenantsRoles = editedUser.Roles.Where(role => role.TenantId != TokenHandler.TenantId).ToList();
             editedUser.Roles = null!;
-            editedUser.Roles = rolesToAdd;
+            editedUser.Roles = rolesToAdd.Concat(otherTenantsRoles).ToList();
             editedUser.FullName = request.FullName;
             editedUser.Email = request.Email;
 
@@ -779,7 +780,7 @@ namespace Identity.Application.Services
                 Data = new UserDetailsResponseDto
                 {
                     UserInfo = userDto,
-                    Roles = user.Roles.Select(ro => new RoleDto
+                    Roles = user.Roles.Where(ro => ro.TenantId == tenantId).Select(ro => new RoleDto
                     {
                         RoleId = ro.Id,
                         RoleName = ro.Name!,
@@ -1092,7 +1093,7 @@ namespace Identity.Application.Services
         public async Task<ResponseDto<bool>> IsUserAllowedToAcceptExpiredItems(string userName, string password)
         {
             var user = await UnitOfWork.UserRepository.GetByUserName(userName, "Roles;Roles.Permissions");
-            if (user == null)
+            if (user == null || !user.IsActive)
             {
                 return new ResponseDto<bool>
                 {
@@ -1225,6 +1226,7 @@ namespace Identity.Application.Services
         public async Task<Result> AssignUserToTenants(AssignUserToTenantRequest assignUserToTenant)
         {
             Result resultOfAsyc = Result.Ok();
+            Result? firstFailure = null;
 
             foreach (var userTenants in assignUserToTenant.MappingUserToTenants)
             {
@@ -1242,10 +1244,12 @@ namespace Identity.Application.Services
                     }
                 }
 
+                if (!resultOfAsyc.Success)
+                    firstFailure ??= resultOfAsyc;
             }
 
 
-            return resultOfAsyc;
+            return firstFailure ?? resultOfAsyc;
 
         }
 
