@@ -6,6 +6,7 @@ using Identity.Common.Enum;
 using Identity.Domain.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using MySql.Data.MySqlClient;
 using OfficeOpenXml;
@@ -68,13 +69,14 @@ public class TenantAdministrationTests(ApiFactory api)
     }
 
     [Fact]
-    public async Task Edit_keeps_names_unique_and_records_an_uploaded_logo()
+    public async Task Edit_keeps_names_unique_and_records_an_uploaded_image_logo()
     {
         var (token, role) = await Manager();
         var other = await api.NewTenantRole(PermissionsEnum.ItemView);
         var photo = new FormFile(new MemoryStream([1, 2, 3]), 0, 3, "photo", "logo.png");
 
         Assert.Equal("Name already exists", (await As(token, s => s.Edit(new TenantEditDto { TenantId = role.TenantId!, Name = other.Tenant!.Name }))).Message);
+        Assert.Equal(2, (await As(token, s => s.Edit(new TenantEditDto { TenantId = role.TenantId!, Name = "Renamed " + role.TenantId, Photo = new FormFile(new MemoryStream([1]), 0, 1, "photo", "logo.html") }))).Code);
         Assert.Equal(1, (await As(token, s => s.Edit(new TenantEditDto { TenantId = role.TenantId!, Name = "Renamed " + role.TenantId, Photo = photo }))).Code);
 
         var tenant = (await As(token, s => s.GetById(role.TenantId!))).Data;
@@ -131,18 +133,33 @@ public class TenantAdministrationTests(ApiFactory api)
             .Single(r => r.GetProperty("tenants").EnumerateArray().Any(t => t.GetProperty("Id").GetString() == ids[0]));
         Assert.Equal(2, received.GetProperty("tenants").GetArrayLength());
         Assert.Equal(ids[1] + "_admin", ApiFactory.Claims(received.GetProperty("token").GetString()!, "UserName").Single());
+
+        var configuration = api.Services.GetRequiredService<IConfiguration>();
+        configuration["WES:URL"] = "http://127.0.0.1:5090/elsewhere/";
+        try
+        {
+            var refused = await As(token, s => s.ValidateTenantExcelFile(Workbook([[owner, "New Owner", ApiFactory.NewTenantId(), "Facility", "ae", "Distributor"]], [Configuration("*")])));
+            Assert.Equal(2, refused.Code);
+        }
+        finally
+        {
+            configuration["WES:URL"] = "http://127.0.0.1:5090/";
+        }
     }
 
     [Fact]
-    public async Task Tenant_lookups_answer_from_the_tenants_and_their_owners()
+    public async Task Tenant_lookups_answer_from_the_tenants_and_their_owners_if_any()
     {
         var (token, role) = await Manager();
         var second = await api.NewTenantRole(PermissionsEnum.ItemView);
+        var ownerless = await api.Db(c => Task.FromResult(c.Add(new Tenant { Id = ApiFactory.NewTenantId(), Name = ApiFactory.NewName("partner") }).Entity));
 
         var found = await As(token, s => s.GetById(role.TenantId!));
         Assert.Equal((1, "Main Owner"), (found.Code, found.Data.OwnerName));
         Assert.Equal(2, (await As(token, s => s.GetById("0000000000000"))).Code);
         Assert.Contains((await As(token, s => s.GetTenants())).Data, t => t.Id == second.TenantId);
+        Assert.Null((await As(token, s => s.GetTenants())).Data.Single(t => t.Id == ownerless.Id).OwnerName);
+        Assert.Equal([ownerless.Id], (await As(token, s => s.GetFacilitiesByIdList(new TenatnsIdsListDto { TenantIds = [ownerless.Id] }))).Data.Select(t => t?.Id));
         Assert.Equal(ApiFactory.SeedOwner, (await As(token, s => s.GetOwnerByTenantId(role.TenantId!))).Data.OwnerId);
         Assert.Equal([second.TenantId, null, role.TenantId], (await As(token, s => s.GetFacilitiesByIdList(new TenatnsIdsListDto { TenantIds = [second.TenantId!, "0000000000000", role.TenantId!] }))).Data.Select(t => t?.Id));
         Assert.Equal([role.TenantId], (await As(token, s => s.GetTenantsUnderCurrentUserManagement())).Data.Select(t => t.Id));

@@ -91,6 +91,15 @@ namespace Identity.Application.Services
 
             if (request.Photo != null)
             {
+                if (!new[] { ".png", ".jpg", ".jpeg", ".gif", ".bmp" }.Contains(Path.GetExtension(request.Photo.FileName).ToLowerInvariant()))
+                {
+                    return new ResponseDto<EmptyResponseDto>()
+                    {
+                        Code = (int)ActionStatusEnum.Error,
+                        Message = "Photo must be a png, jpg, jpeg, gif or bmp image"
+                    };
+                }
+
                 // A new GUID file name keeps only the extension of the uploaded name, so two
                 // uploads never overwrite each other.
                 var fileName = Guid.NewGuid() + Path.GetExtension(request.Photo.FileName);
@@ -321,7 +330,7 @@ namespace Identity.Application.Services
                          {
                              Logo = tenant.Logo,
                              OwnerGLN = tenant.OwnerId,
-                             OwnerName = tenant.Owner.Name,
+                             OwnerName = tenant.Owner?.Name,
                              Id = tenant.Id,
                              Name = tenant.Name,
                              IsActive = tenant.IsActive,
@@ -429,7 +438,7 @@ namespace Identity.Application.Services
                     {
                         Logo = tenant.Logo,
                         OwnerGLN = tenant.OwnerId,
-                        OwnerName = tenant.Owner.Name,
+                        OwnerName = tenant.Owner?.Name,
                         Id = tenant.Id,
                         Name = tenant.Name,
                         Label = tenant.Name,
@@ -453,7 +462,7 @@ namespace Identity.Application.Services
                 Label = t.Name,
                 Logo = t.Logo,
                 IsActive = t.IsActive,
-                OwnerName = t.Owner.Name
+                OwnerName = t.Owner?.Name
             })
             .ToList();
             return Result.Ok(tenantDTOs);
@@ -559,6 +568,15 @@ namespace Identity.Application.Services
                 // A non-success status gives null and a console line. An exception from the call
                 // rethrows into the catch below.
                 var HttpResponse = WESPostCall(URL, token, requestContent);
+                if (HttpResponse == null)
+                {
+                    return new ResponseDto<List<object>>()
+                    {
+                        Code = 2,
+                        Message = "Tenants were created, but the WES service did not accept their default settings",
+                        Data = validTenants.ToList<object>()
+                    };
+                }
 
                 var uploadedTenantResult = validTenants.Select(t => new UploadTenantsResults()
                 {
