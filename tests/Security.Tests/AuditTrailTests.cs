@@ -83,5 +83,6 @@ public class AuditTrailTests(ApiFactory api)
         Assert.Equal("[{\"Name\":\"Added Permissions\",\"Value\":{\"1\":\"Outbound View - Outbound\"}}]", own.Single(a => a.EventTypeId == (int)AuditEventType.EditUserPermissions).MetaData);
         Assert.Contains(all, a => a.UserId == other.Id);
         Assert.Equal((all.TotalCount, 2, all[1].Id), (page.TotalCount, page.CurrentPage, page.Single().Id));
+        Assert.Equal(422, (await As(userToken, s => s.GetAuditTrails(new AuditTrailparameter { PageSize = 100 }, null!, To))).HttpStatusCode);
     }
 }

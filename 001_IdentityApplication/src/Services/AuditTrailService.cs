@@ -2,6 +2,7 @@ using Application.Utilities;
 using Microsoft.AspNetCore.Identity;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading.Tasks;
 using Identity.Application.Dto;
 using Identity.Application.HelperServices;
@@ -74,10 +75,12 @@ namespace Identity.Application.Services
 
         public async Task<Result<PageList<AuditTrailResponseDto>>> GetAuditTrails(AuditTrailparameter auditParameter, string from, string to)
         {
-            // DateTime.Parse uses the current culture. Null or malformed input throws instead of
-            // returning a failed Result.
-            auditParameter.FromDate = DateTime.Parse(from);
-            auditParameter.ToDate = DateTime.Parse(to);
+            // Dates are read in the invariant culture. Null or malformed input gives a failed Result.
+            if (!DateTime.TryParse(from, CultureInfo.InvariantCulture, DateTimeStyles.None, out var fromDate)
+                || !DateTime.TryParse(to, CultureInfo.InvariantCulture, DateTimeStyles.None, out var toDate))
+                return Result.UnprocessableEntity("Invalid date filter");
+            auditParameter.FromDate = fromDate;
+            auditParameter.ToDate = toDate;
 
             var user = await UnitOfWork.UserRepository.GetByUserId(TokenHandler.UserId);
             if (user == null)
