@@ -5,7 +5,7 @@ set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 bash "$root/scripts/services.sh"
 
-api="$root/001_IdentityApplication/src/Identity/Api"
+api="$root/IdentityApplication/src/Identity/Api"
 dotnet build "$api/IdentityApi.csproj" -c Release -v q -nologo
 mkdir -p "$api/wwwroot/TenantLogos"
 cd "$api"
@@ -17,6 +17,6 @@ for _ in $(seq 120); do
     kill -0 $api_pid 2>/dev/null || exit 1
     sleep 1
 done
-mariadb Identity < "$root/001_IdentityApplication/seed.sql"
+mariadb Identity < "$root/IdentityApplication/seed.sql"
 echo "Identity API ready on http://127.0.0.1:5080 (super admin: superadmin / Admin@12345)"
 wait $api_pid

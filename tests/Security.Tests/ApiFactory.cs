@@ -65,7 +65,7 @@ public class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
             return;
         await Sql(ConnectionString("mysql"), $"DROP DATABASE IF EXISTS {Database}");
         _ = Server;
-        await Sql(ConnectionString(Database), File.ReadAllText(Path.Combine(Root, "001_IdentityApplication", "seed.sql")));
+        await Sql(ConnectionString(Database), File.ReadAllText(Path.Combine(Root, "IdentityApplication", "seed.sql")));
     }
 
     Task IAsyncLifetime.DisposeAsync() => Task.CompletedTask;
