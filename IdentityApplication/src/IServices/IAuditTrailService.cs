@@ -10,9 +10,9 @@ namespace Identity.Application.IServices
 	public interface IAuditTrailService
 	{
 		/// <summary>
-		/// When omitted, requestUrl defaults to an empty string and metaDataJson to null.
+		/// When omitted, tenantId defaults to an empty string and metaData to null.
 		/// </summary>
-		void AddAuditTrail(AuditEventType action, string userId, string actor, string requestUrl = "", string metaDataJson = null);
+		void AddAuditTrail(AuditEventType eventType, string userId, string actor, string tenantId = "", string metaData = null);
 
 		void AddBulkAuditTrail(List<AuditTrail> audits);
 

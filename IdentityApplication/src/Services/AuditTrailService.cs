@@ -29,7 +29,7 @@ namespace Identity.Application.Services
     /// </summary>
     internal class AuditTrailService : BaseService, IAuditTrailService
     {
-        public IAppConfigurationProvider _config { get; }
+        private readonly IAppConfigurationProvider _config;
         public AuditTrailService(UserManager<User> userManager,
             JWTSettings jWTSettings,
             IUnitOfWork unitOfWork,
@@ -125,8 +125,8 @@ namespace Identity.Application.Services
             List<object> list = new();
 
             // Id is each member's numeric value, Name its localized label.
-            var GenericEventIds = Enum.GetValues(typeof(AuditEventType));
-            foreach (var val in GenericEventIds)
+            var eventTypes = Enum.GetValues(typeof(AuditEventType));
+            foreach (var val in eventTypes)
             {
                 var selectedItem = new
                 {
@@ -147,8 +147,8 @@ namespace Identity.Application.Services
             if (user != null)
             {
                 // Matches the enum member name by exact, case-sensitive string equality.
-                var hasPermission = user.Roles.SelectMany(r => r.Permissions).ToList().Where(p => p.Name == permission.ToString()).FirstOrDefault();
-                if (hasPermission != null)
+                var matchingPermission = user.Roles.SelectMany(r => r.Permissions).ToList().Where(p => p.Name == permission.ToString()).FirstOrDefault();
+                if (matchingPermission != null)
                     return true;
             }
             return false;
