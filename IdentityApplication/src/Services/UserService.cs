@@ -88,7 +88,7 @@ namespace Identity.Application.Services
                     })
                     .OrderBy(c => GetCategoryOrder(c.Category))
                     .ToList(),
-                Code = 1
+                Code = (int)ActionStatusEnum.Success
             };
 
 
@@ -106,8 +106,6 @@ namespace Identity.Application.Services
 
             query = RoleSort.RolesSort.Sort(query, parameters.SortBy, parameters.SortType);
 
-            int pageNumber = parameters.PageNumber;
-            int pageSize = parameters.PageSize;
 
            
 
@@ -122,7 +120,7 @@ namespace Identity.Application.Services
                 {
                     Message = "Data Not found",
                     Data = null!,
-                    Code = 2
+                    Code = (int)ActionStatusEnum.Error
                 };
             }
 
@@ -141,7 +139,7 @@ namespace Identity.Application.Services
 
             return new ResponseDto<PageList<RoleDto>>
             {
-                Code = 1,
+                Code = (int)ActionStatusEnum.Success,
                 Data = pagedResult,
             };
         }
@@ -151,14 +149,14 @@ namespace Identity.Application.Services
             Role? role = await UnitOfWork.RoleRepository.GetByRoleId(request.RoleId, "Tenant;Permissions");
 
             if (role == null)
-                return (Result<List<RolePermissionResponseDto>>)Result.UnprocessableEntity("Role doesn't exist");
+                return Result.UnprocessableEntity("Role doesn't exist");
 
             User? user = await UnitOfWork.UserRepository.GetByUserId(TokenHandler.UserId, "Roles.Permissions");
 
             var roleIsUnderUserManagementResult = await IsRoleUnderUserManagement(user, request.RoleId);
 
             if (!roleIsUnderUserManagementResult.Success)
-                return (Result<List<RolePermissionResponseDto>>)Result.UnprocessableEntity("Role isn't under user management");
+                return Result.UnprocessableEntity("Role isn't under user management");
 
             if (request.ShowCheckedOnly)
             {
@@ -235,26 +233,22 @@ namespace Identity.Application.Services
 
 
             if (permissions.Count <= 0 || permissions.Count < request.PermissionsIds.Count)
-                return (FullResult<CreationReport<FailureReasonOfRoleCreation>>)FullResult.CustomErrorCode(CustomErrorCodes.BadRequestPermissionNotFound,
+                return FullResult.CustomErrorCode(CustomErrorCodes.BadRequestPermissionNotFound,
                                                  new CreationReport<FailureReasonOfRoleCreation>(0, 0, new List<FailureReasonOfRoleCreation> { new FailureReasonOfRoleCreation(request.TenantId.First(), "permission don't exist") }));
 
             List<Tenant?> tenants = await UnitOfWork.TenantRepository.GetByTenantIds(request.TenantId, "Roles");
 
 
             if (tenants.Count <= 0 || tenants.Count < request.TenantId.Count)
-                return (FullResult<CreationReport<FailureReasonOfRoleCreation>>)FullResult.CustomErrorCode(CustomErrorCodes.BadRequestPermissionNotFound,
+                return FullResult.CustomErrorCode(CustomErrorCodes.BadRequestPermissionNotFound,
                                                 new CreationReport<FailureReasonOfRoleCreation>(0, 0, new List<FailureReasonOfRoleCreation> { new FailureReasonOfRoleCreation(request.TenantId.First(), "Tenant not found") }));
 
-
-            int successCount = 0;
 
             var tenantsUnderUserManagement = await UnitOfWork.TenantRepository.GetUnderUserManagement(user.Id, "Roles.Users");
 
 
             foreach (var tenant in tenants)
             {
-                successCount += 1;
-
 
 
                 if (!tenantsUnderUserManagement.Any(t => t.Id == tenant!.Id))
@@ -297,10 +291,7 @@ namespace Identity.Application.Services
             createdQuantity = request.TenantId.Count - StatusForFailed.Count;
             failedQuantity = StatusForFailed.Count;
 
-            var creationReport = new CreationReport<FailureReasonOfRoleCreation>(createdQuantity, failedQuantity, StatusForFailed);
-
-
-            return FullResult.Ok(new CreationReport<FailureReasonOfRoleCreation>(createdQuantity, failedQuantity, creationReport.Reasons.ToList()));
+            return FullResult.Ok(new CreationReport<FailureReasonOfRoleCreation>(createdQuantity, failedQuantity, StatusForFailed));
 
 
         }
@@ -416,10 +407,10 @@ namespace Identity.Application.Services
             #region Validation
 
             var userNameValidation = IsUserNameValid(request.UserName);
-            if (userNameValidation.Code == 2) return userNameValidation;
+            if (userNameValidation.Code == (int)ActionStatusEnum.Error) return userNameValidation;
 
             ResponseDto<EmptyResponseDto> response = await IsEmailOrUserNameExist(request.UserName, request.Email);
-            if (response.Code == 2)
+            if (response.Code == (int)ActionStatusEnum.Error)
             {
                 return response;
             }
@@ -451,7 +442,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<EmptyResponseDto>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = string.Join(", ", errorMessages)
                 };
             }
@@ -462,7 +453,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<EmptyResponseDto>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = "User doesn't exist"
                 };
             }
@@ -473,7 +464,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<EmptyResponseDto>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = "tenant doesn't exist"
                 };
             }
@@ -490,7 +481,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<EmptyResponseDto>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = "Some Roles isn't under Tenant "
                 };
             }
@@ -503,22 +494,22 @@ namespace Identity.Application.Services
             UnitOfWork.UserRepository.CreateAsyn(newUser);
 
             _auditTrailService.AddAuditTrail(
-                action: AuditEventType.AddUser,
+                eventType: AuditEventType.AddUser,
                 userId: newUser.Id,
                 actor: user.UserName!,
-                requestUrl: "");
+                tenantId: "");
             if (await UnitOfWork.Commit() <= 0)
             {
                 return new ResponseDto<EmptyResponseDto>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = "General Error"
                 };
             }
 
             return new ResponseDto<EmptyResponseDto>
             {
-                Code = 1,
+                Code = (int)ActionStatusEnum.Success,
                 Message = "User Added successfully ",
                 Data = null
             };
@@ -528,7 +519,7 @@ namespace Identity.Application.Services
             #region Validation
             ResponseDto<EmptyResponseDto> response = await CheckIfEmailAlreadyExistForEdit(request.Email, userName);
 
-            if (response.Code == 2)
+            if (response.Code == (int)ActionStatusEnum.Error)
             {
                 return response;
             }
@@ -540,7 +531,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<EmptyResponseDto>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = "User doesn't exist"
                 };
             }
@@ -552,7 +543,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<EmptyResponseDto>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = "tenant doesn't exist"
                 };
             }
@@ -569,7 +560,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<EmptyResponseDto>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = "Some Roles isn't under Tenant "
                 };
             }
@@ -598,11 +589,11 @@ namespace Identity.Application.Services
 
             _auditTrailService.AddAuditTrail(
 
-            action: AuditEventType.EditUser,
+            eventType: AuditEventType.EditUser,
             userId: user.Id,
             actor: adminUser.UserName!,
-            requestUrl: "",
-            metaDataJson: metaData);
+            tenantId: "",
+            metaData: metaData);
 
 
 
@@ -610,7 +601,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<EmptyResponseDto>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = "General Error"
                 };
             }
@@ -620,7 +611,7 @@ namespace Identity.Application.Services
 
             return new ResponseDto<EmptyResponseDto>
             {
-                Code = 1,
+                Code = (int)ActionStatusEnum.Success,
                 Message = "updated successfully",
                 Data = null
             };
@@ -635,7 +626,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<EmptyResponseDto>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = "User Doesn't exist"
                 };
             }
@@ -646,22 +637,22 @@ namespace Identity.Application.Services
             User? adminUser = await UnitOfWork.UserRepository.GetByUserId(TokenHandler.UserId);
 
             _auditTrailService.AddAuditTrail(
-                action: AuditEventType.DeactivateUser,
+                eventType: AuditEventType.DeactivateUser,
                 userId: user.Id,
                 actor: adminUser.UserName!,
-                requestUrl: "");
+                tenantId: "");
             if (await UnitOfWork.Commit() <= 0)
             {
                 return new ResponseDto<EmptyResponseDto>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = "General failure"
                 };
             }
             _cacheHandler.Remove(user.Id);
             return new ResponseDto<EmptyResponseDto>
             {
-                Code = 1,
+                Code = (int)ActionStatusEnum.Success,
                 Message = "User is deactivated"
             };
 
@@ -677,7 +668,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<EmptyResponseDto>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = "User Doesn't exist"
                 };
             }
@@ -688,21 +679,21 @@ namespace Identity.Application.Services
             User? adminUser = await UnitOfWork.UserRepository.GetByUserId(TokenHandler.UserId);
 
             _auditTrailService.AddAuditTrail(
-                action: AuditEventType.ActivateUser,
+                eventType: AuditEventType.ActivateUser,
                 userId: user.Id,
                 actor: adminUser.UserName!,
-                requestUrl: "");
+                tenantId: "");
             if (await UnitOfWork.Commit() <= 0)
             {
                 return new ResponseDto<EmptyResponseDto>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = "General failure"
                 };
             }
             return new ResponseDto<EmptyResponseDto>
             {
-                Code = 1,
+                Code = (int)ActionStatusEnum.Success,
                 Message = "User is activated"
             };
 
@@ -717,7 +708,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<List<RoleResponseDto>>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = "data not found"
                 };
             }
@@ -730,7 +721,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<List<RoleResponseDto>>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = "User isn't found"
                 };
             }
@@ -739,7 +730,7 @@ namespace Identity.Application.Services
 
             return new ResponseDto<List<RoleResponseDto>>
             {
-                Code = 1,
+                Code = (int)ActionStatusEnum.Success,
                 Data = tenantRoles.Select(tr => new RoleResponseDto
                 {
                     RoleId = tr.Id,
@@ -759,7 +750,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<UserDetailsResponseDto>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = "User isn't found"
                 };
             }
@@ -775,7 +766,7 @@ namespace Identity.Application.Services
 
             return new ResponseDto<UserDetailsResponseDto>
             {
-                Code = 1,
+                Code = (int)ActionStatusEnum.Success,
                 Message = "OK",
                 Data = new UserDetailsResponseDto
                 {
@@ -805,7 +796,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<EmptyResponseDto>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = "Id or Name already exist"
                 };
             }
@@ -824,14 +815,14 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<EmptyResponseDto>
                 {
-                    Code = 1,
+                    Code = (int)ActionStatusEnum.Success,
                 };
             }
             else
             {
                 return new ResponseDto<EmptyResponseDto>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                 };
             }
         }
@@ -839,7 +830,7 @@ namespace Identity.Application.Services
         {
             ResponseDto<List<PermissionResponseDto>> res = new ResponseDto<List<PermissionResponseDto>>()
             {
-                Code = 1,
+                Code = (int)ActionStatusEnum.Success,
                 Data = new List<PermissionResponseDto>()
             };
 
@@ -849,7 +840,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<List<PermissionResponseDto>>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = "No Data found"
                 };
             }
@@ -910,13 +901,13 @@ namespace Identity.Application.Services
         public async Task<Result<List<UserResponseDto>>> GetUsersByPermission(string permission)
         {
             if (string.IsNullOrEmpty(permission))
-                return (Result<List<UserResponseDto>>)Result.NotFound(IdentityMessages.General);
+                return Result.NotFound(IdentityMessages.General);
 
             var users = await UnitOfWork.UserRepository.GetUsersByPermissionAndTenantId(permission,TokenHandler.TenantId);
 
 
             if (users == null || users.Count <= 0)
-                return (Result<List<UserResponseDto>>)Result.NotFound(IdentityMessages.General);
+                return Result.NotFound(IdentityMessages.General);
 
 
             var userResponses = users.Select(u => new UserResponseDto
@@ -957,8 +948,8 @@ namespace Identity.Application.Services
                                      .SelectMany(r => r.Permissions).DistinctBy(p => p.Name).ToList();
                 foreach (var permission in permissions)
                 {
-                    if (userPermissions.Select(up => up.Name).Contains(permission.ToString())
-                            && tenantPermissions.Select(tp => tp.Name).Contains(permission.ToString()))
+                    if (userPermissions.Select(up => up.Name).Contains(permission)
+                            && tenantPermissions.Select(tp => tp.Name).Contains(permission))
                     {
                         continue;
                     }
@@ -984,7 +975,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<List<UserResponseDto>>
                 {
-                    Code = 1,
+                    Code = (int)ActionStatusEnum.Success,
                     Message = "Success",
                     Data = null
                 };
@@ -996,7 +987,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<List<UserResponseDto>>
                 {
-                    Code = 1,
+                    Code = (int)ActionStatusEnum.Success,
                     Message = "Success",
                     Data = null
                 };
@@ -1014,7 +1005,7 @@ namespace Identity.Application.Services
 
             return new ResponseDto<List<UserResponseDto>>
             {
-                Code = 1,
+                Code = (int)ActionStatusEnum.Success,
                 Message = "Success",
                 Data = users
             };
@@ -1030,7 +1021,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<List<LookupDto>>
                 {
-                    Code = 1,
+                    Code = (int)ActionStatusEnum.Success,
                     Message = "Success",
                     Data = null
                 };
@@ -1042,7 +1033,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<List<LookupDto>>
                 {
-                    Code = 1,
+                    Code = (int)ActionStatusEnum.Success,
                     Message = "Success",
                     Data = null
                 };
@@ -1056,7 +1047,7 @@ namespace Identity.Application.Services
 
             return new ResponseDto<List<LookupDto>>
             {
-                Code = 1,
+                Code = (int)ActionStatusEnum.Success,
                 Message = "Success",
                 Data = users
             };
@@ -1065,19 +1056,19 @@ namespace Identity.Application.Services
 
         public async Task<ResponseDto<UserResponseDto?>> GetUserById(string userId)
         {
-            User user = await UnitOfWork.UserRepository.GetByUserId(userId.ToString());
+            User user = await UnitOfWork.UserRepository.GetByUserId(userId);
             if (user == null)
             {
                 return new ResponseDto<UserResponseDto?>
                 {
-                    Code = 1,
+                    Code = (int)ActionStatusEnum.Success,
                     Message = "Success",
                     Data = null
                 };
             }
             return new ResponseDto<UserResponseDto?>
             {
-                Code = 1,
+                Code = (int)ActionStatusEnum.Success,
                 Message = "Success",
                 Data = new UserResponseDto
                 {
@@ -1097,7 +1088,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<bool>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = IdentityMessages.UsersNotExist.ToString(),
                     Data = false
                 };
@@ -1106,7 +1097,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<bool>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = IdentityMessages.UsersNotExist.ToString(),
                     Data = false
                 };
@@ -1120,7 +1111,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<bool>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = IdentityMessages.PermissionNotUnderUser.ToString(),
                     Data = false
                 };
@@ -1128,7 +1119,7 @@ namespace Identity.Application.Services
 
             return new ResponseDto<bool>
             {
-                Code = 1,
+                Code = (int)ActionStatusEnum.Success,
                 Message = IdentityMessages.Success.ToString(),
                 Data = true
             };
@@ -1139,10 +1130,10 @@ namespace Identity.Application.Services
             var user = await UnitOfWork.UserRepository.GetByUserName(userName, "Roles;Roles.Permissions");
             if (user != null)
             {
-                var hasPermission = user.Roles.SelectMany(r => r.Permissions).ToList()
+                var matchingPermission = user.Roles.SelectMany(r => r.Permissions).ToList()
                     .Where(p => p.Name == permission.ToString())
                     .FirstOrDefault();
-                if (hasPermission != null) return true;
+                if (matchingPermission != null) return true;
             }
 
             return false;
@@ -1154,14 +1145,14 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<UserResponseDto?>
                 {
-                    Code = 1,
+                    Code = (int)ActionStatusEnum.Success,
                     Message = "Success",
                     Data = null
                 };
             }
             return new ResponseDto<UserResponseDto?>
             {
-                Code = 1,
+                Code = (int)ActionStatusEnum.Success,
                 Message = "Success",
                 Data = new UserResponseDto
                 {
@@ -1183,7 +1174,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<List<UserResponseDto>>
                 {
-                    Code = 1,
+                    Code = (int)ActionStatusEnum.Success,
                     Message = "Success",
                     Data = null
                 };
@@ -1201,7 +1192,7 @@ namespace Identity.Application.Services
 
             return new ResponseDto<List<UserResponseDto>>
             {
-                Code = 1,
+                Code = (int)ActionStatusEnum.Success,
                 Message = "Success",
                 Data = userResponses
             };
@@ -1210,13 +1201,13 @@ namespace Identity.Application.Services
         {
             var user = await UnitOfWork.UserRepository.GetByUserId(userId, "Roles;Roles.Permissions");
             var userRoles = user.Roles.Where(r => r.Permissions.Any(p => p.Name == permissionName)).ToList();
-            var tenants = userRoles.Select(r => r.TenantId).Distinct().ToList();
+            var tenantIds = userRoles.Select(r => r.TenantId).Distinct().ToList();
 
             return new ResponseDto<List<string>>
             {
-                Code = 1,
+                Code = (int)ActionStatusEnum.Success,
                 Message = "Success",
-                Data = tenants
+                Data = tenantIds
             };
 
         }
@@ -1261,7 +1252,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<EmptyResponseDto>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = "User doesn't exist"
                 };
             }
@@ -1270,7 +1261,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<EmptyResponseDto>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = "User account is not locked"
                 };
             }
@@ -1280,15 +1271,15 @@ namespace Identity.Application.Services
             UnitOfWork.UserRepository.Update(user);
 
             _auditTrailService.AddAuditTrail(
-                action: AuditEventType.UnlockUser,
+                eventType: AuditEventType.UnlockUser,
                 userId: user.Id,
                 actor: adminUser.UserName!,
-                requestUrl: "");
+                tenantId: "");
             await UnitOfWork.Commit();
 
             return new ResponseDto<EmptyResponseDto>
             {
-                Code = 1,
+                Code = (int)ActionStatusEnum.Success,
                 Message = "User account has been unlocked successfully"
             };
         }
@@ -1382,14 +1373,14 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<EmptyResponseDto>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = "User email already exists"
                 };
             }
 
             return new ResponseDto<EmptyResponseDto>
             {
-                Code = 1
+                Code = (int)ActionStatusEnum.Success
             };
         }
         private async Task<ResponseDto<EmptyResponseDto>> IsEmailOrUserNameExist(string userName, string email)
@@ -1398,7 +1389,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<EmptyResponseDto>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = "Email Already Exist !"
                 };
             }
@@ -1407,14 +1398,14 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<EmptyResponseDto>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = "User Name Already Exist !"
                 };
             }
 
             return new ResponseDto<EmptyResponseDto>
             {
-                Code = 1
+                Code = (int)ActionStatusEnum.Success
             };
         }
 
@@ -1424,7 +1415,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<EmptyResponseDto>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = "User Name cannot contain spaces !"
                 };
             }
@@ -1433,7 +1424,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<EmptyResponseDto>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = "User Name must be between 4 and 12 characters."
                 };
             }
@@ -1443,14 +1434,14 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<EmptyResponseDto>
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = "User Name cannot contain Arabic characters."
                 };
             }
 
             return new ResponseDto<EmptyResponseDto>
             {
-                Code = 1
+                Code = (int)ActionStatusEnum.Success
             };
         }
         private async Task<Result> IsRoleUnderUserManagement(User user, string roleId)
@@ -1501,9 +1492,9 @@ namespace Identity.Application.Services
 
             foreach (var tenantId in tenantIds)
             {
-                Role? isUserMappedToTenant = roles.Where(r => r.TenantId == tenantId && r.Users.Any(u => u.Id == user.Id)).FirstOrDefault();
+                Role? existingUserRole = roles.Where(r => r.TenantId == tenantId && r.Users.Any(u => u.Id == user.Id)).FirstOrDefault();
 
-                if (isUserMappedToTenant != null)
+                if (existingUserRole != null)
                     continue;
 
                 Role? role = roles.Where(r => r.TenantId == tenantId && r.Description.ToLower().Contains("default tenant role") 
@@ -1517,9 +1508,9 @@ namespace Identity.Application.Services
                         Name = user.Id + "." + tenantId,
                         Description = user.Id + "." + tenantId
                     };
-                    List<Permission>? permission = await UnitOfWork.PermissionRepository.GetAllAsync();
+                    List<Permission>? permissions = await UnitOfWork.PermissionRepository.GetAllAsync();
 
-                    role.Permissions = permission;
+                    role.Permissions = permissions;
                 }
 
                 user.Roles.Add(role);
@@ -1541,7 +1532,7 @@ namespace Identity.Application.Services
             {
                 return new ResponseDto<List<UserResponseDto>>
                 {
-                    Code = 1,
+                    Code = (int)ActionStatusEnum.Success,
                     Message = "Success",
                     Data = null
                 };
@@ -1550,7 +1541,7 @@ namespace Identity.Application.Services
             var usersDto = users.Select(u => new UserResponseDto { UserId = u.Id, UserName = u.UserName }).ToList();
             return new ResponseDto<List<UserResponseDto>>
             {
-                Code = 1,
+                Code = (int)ActionStatusEnum.Success,
                 Message = "Success",
                 Data = usersDto
             };
