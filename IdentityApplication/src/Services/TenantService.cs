@@ -71,10 +71,9 @@ namespace Identity.Application.Services
 
             if (await UnitOfWork.TenantRepository.IsTenantNameExist(name: request.Name, tenantId: request.TenantId))
             {
-                // Code 2 lets callers tell a duplicate name apart from other errors.
                 return new ResponseDto<EmptyResponseDto>()
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = "Name already exists"
                 };
             }
@@ -166,9 +165,9 @@ namespace Identity.Application.Services
         /// </summary>
         public async Task<ResponseDto<OwnerInfoDto>> GetOwnerByTenantId(string tenantId)
         {
-            var ownersResult = await UnitOfWork.OwnerRepository.GetByTenantId(tenantId);
+            var owner = await UnitOfWork.OwnerRepository.GetByTenantId(tenantId);
             // A missing owner is not an error: the response is Success with null Data.
-            if (ownersResult == null)
+            if (owner == null)
             {
                 return new ResponseDto<OwnerInfoDto>()
                 {
@@ -183,7 +182,7 @@ namespace Identity.Application.Services
             {
                 Code = (int)ActionStatusEnum.Success,
                 Message = "Success",
-                Data = new OwnerInfoDto() { OwnerId = ownersResult.Id, OwnerName = ownersResult.Name }
+                Data = new OwnerInfoDto() { OwnerId = owner.Id, OwnerName = owner.Name }
             };
         }
 
@@ -321,7 +320,7 @@ namespace Identity.Application.Services
                 response.Message = "Tenant don't exist";
                 return response;
             }
-            response.Code = 1;
+            response.Code = (int)ActionStatusEnum.Success;
 
             foreach (Tenant tenant in tenants)
             {
@@ -421,7 +420,7 @@ namespace Identity.Application.Services
                 response.Message = "Tenant don't exist";
                 return response;
             }
-            response.Code = 1;
+            response.Code = (int)ActionStatusEnum.Success;
 
             // Output follows the request order, with a null in place of each id not found, so
             // positions line up with TenantIds.
@@ -510,7 +509,6 @@ namespace Identity.Application.Services
 
         public async Task<ResponseDto<List<object>>> AddTenantsFromExcelSheet(BulkUpload bulkUploadList)
         {
-            string Id = "";
             try
             {
                 var TenantsResults = bulkUploadList.tenantsResults.Where(x => x.Stored);
@@ -567,28 +565,20 @@ namespace Identity.Application.Services
                 };
                 // A non-success status gives null and a console line. An exception from the call
                 // rethrows into the catch below.
-                var HttpResponse = WESPostCall(URL, token, requestContent);
-                if (HttpResponse == null)
+                var wesResponse = WESPostCall(URL, token, requestContent);
+                if (wesResponse == null)
                 {
                     return new ResponseDto<List<object>>()
                     {
-                        Code = 2,
+                        Code = (int)ActionStatusEnum.Error,
                         Message = "Tenants were created, but the WES service did not accept their default settings",
                         Data = validTenants.ToList<object>()
                     };
                 }
 
-                var uploadedTenantResult = validTenants.Select(t => new UploadTenantsResults()
-                {
-                    Id = t.Id,
-                    CountryCode = t.CountryCode,
-                    Name = t.Name,
-                    OwnerId = t.OwnerId,
-                    OwnerName = t.OwnerName
-                });
                 return new ResponseDto<List<object>>()
                 {
-                    Code = 1,
+                    Code = (int)ActionStatusEnum.Success,
                     Message = "Tenant Created Successfully",
                     Data = validTenants.ToList<object>()
                 };
@@ -598,7 +588,7 @@ namespace Identity.Application.Services
 
                 return new ResponseDto<List<object>>()
                 {
-                    Code = 2,
+                    Code = (int)ActionStatusEnum.Error,
                     Message = expection.Message,
                     Data = null
                 };
@@ -631,7 +621,7 @@ namespace Identity.Application.Services
                    Password = password,
                    Email = tenant.Id + "_serviceUser@service.example",
                    UserName = userName,
-                   RolesIds = new List<string> { roleId.ToString() }
+                   RolesIds = new List<string> { roleId }
 
                }, ownerId);
         }
@@ -743,24 +733,21 @@ namespace Identity.Application.Services
         {
             var Result = new List<ConfigrationProviderSetting>();
 
-            var Configurations = new Dictionary<string, string>();
-            var ConfigurationsKey = new Dictionary<string, string>();
-
 
             // A null result from the check means no usable configuration, and the method returns
             // an empty list.
-            ConfigurationsKey = CheckTenantConfiguration(tenantid, tenantConfigurations);
+            var tenantConfiguration = CheckTenantConfiguration(tenantid, tenantConfigurations);
             string[] keys;
-            if (ConfigurationsKey != null && ConfigurationsKey.Count > 0)
+            if (tenantConfiguration != null && tenantConfiguration.Count > 0)
             {
-                foreach (var item in ConfigurationsKey)
+                foreach (var item in tenantConfiguration)
                 {
                     // Only keys with exactly two dashes are split. For example, "Host-SFTP-SCM"
                     // splits to [Host, SFTP, SCM] and is passed reversed as ("SCM", "SFTP",
                     // "Host", value, "user"). Keys with any other dash count are skipped.
                     if (item.Key.Count(x => x == '-') == 2)
                     {
-                        keys = item.Key.ToString().Split('-');
+                        keys = item.Key.Split('-');
                         Result.Add(new ConfigrationProviderSetting(keys[2], keys[1], keys[0], item.Value, "user"));
 
                     }
@@ -823,8 +810,8 @@ namespace Identity.Application.Services
             {
                 // GetPermissionIds produces these ids from numeric ids, so parsing them back
                 // normally succeeds. A non-numeric id throws and aborts the bulk upload.
-                if (!int.TryParse(p.PermissionId, out var outAsInt)) throw new Exception("Cannot parse permission id");
-                return outAsInt;
+                if (!int.TryParse(p.PermissionId, out var permissionId)) throw new Exception("Cannot parse permission id");
+                return permissionId;
             }).ToList();
 
             var tenant = await UnitOfWork.TenantRepository.GetByTenantId(roleDto.TenantId, "Roles");
@@ -906,8 +893,8 @@ namespace Identity.Application.Services
             }
             // Counts every tenant entry containing '*' across all rows. Two wildcard rows, or a
             // '*' inside a comma list plus a wildcard row, give 2 and throw.
-            var checkSheetData = TenantConfigurationss.Sum(x => x.Tenants.Count(c => c.Contains("*")));
-            if (checkSheetData > 1)
+            var wildcardCount = TenantConfigurationss.Sum(x => x.Tenants.Count(c => c.Contains("*")));
+            if (wildcardCount > 1)
             {
                 throw new Exception("Configurations sheet must have one '*' ");
             }
@@ -936,17 +923,13 @@ namespace Identity.Application.Services
         }
         private Dictionary<string, string> CheckTenantConfiguration(string tenantId, List<TenantConfigurations> configurations)
         {
-            var resutl = new Dictionary<string, string>();
             var validator = new TenantIdConfigurationsCheck();
-            resutl = validator.CheckConfiguration(configurations, tenantId);
-            return resutl;
+            return validator.CheckConfiguration(configurations, tenantId);
         }
         private async Task<(List<CreateTenantInfo> ValidRows, List<InvalidRow<CreateTenantInfo>> InvalidRows)> MappingTenants(ExcelWorksheet sheet)
         {
             var validRows = new List<CreateTenantInfo>();
             var invalidRows = new List<InvalidRow<CreateTenantInfo>>();
-            var rowsCount = sheet.Dimension.Rows;
-
             var tenants = ImportTenantFromSheet(sheet);
             if (tenants.Count == 0)
             {
@@ -955,10 +938,10 @@ namespace Identity.Application.Services
             for (int i = 0; i < tenants.Count; ++i)
             {
 
-                var partnerValidationResult = await TenantValidation(tenants[i], validRows);
+                var tenantValidationResult = await TenantValidation(tenants[i], validRows);
                 // Adding 2 gives the worksheet row: index 0 is sheet row 2, the first row under
                 // the header.
-                if (!partnerValidationResult.IsValid) invalidRows.Add(new InvalidRow<CreateTenantInfo>(rowNumber: i + 2, obj: tenants[i], message: partnerValidationResult.ErrorMessage));
+                if (!tenantValidationResult.IsValid) invalidRows.Add(new InvalidRow<CreateTenantInfo>(rowNumber: i + 2, obj: tenants[i], message: tenantValidationResult.ErrorMessage));
                 else validRows.Add(tenants[i]);
             }
 
@@ -970,8 +953,6 @@ namespace Identity.Application.Services
             sheet = sheet.Workbook.Worksheets["TenantConfigurations"];
             var validRows = new List<TenantConfiguration>();
             var invalidRows = new List<InvalidRow<TenantConfiguration>>();
-            int rowsCount = sheet.Dimension.End.Row;
-
             var configurations = ImportConfigurationFromSheet(sheet);
             for (var i = 0; i < configurations.Count; ++i)
             {
