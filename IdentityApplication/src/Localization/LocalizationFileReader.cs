@@ -23,13 +23,11 @@ namespace Identity.Application.Localization
             // The file is read from "Localization/<fileName>.json" beside the entry assembly. A
             // missing or invalid file throws from the constructor.
             string assemblyLocation = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
-            JsonSerializer serializer = new JsonSerializer();
             this.localizationDataList = JsonConvert.DeserializeObject<List<LocalizationModel>>(File.ReadAllText(assemblyLocation + "/Localization/" + fileName + ".json"));
         }
 
         public string GetValue(string key)
         {
-            var culture = CultureInfo.CurrentCulture.Name;
             // Key matching ignores case. If keys are duplicated, the first entry wins.
             var localizationValue = this.localizationDataList.FirstOrDefault(entry => entry.Key.ToLower() == key.ToLower())?.LocalizedValue;
             if (localizationValue != null)

@@ -383,7 +383,7 @@ namespace Identity.Application.Services
             claims.Add(new Claim("iat", DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString(), ClaimValueTypes.Integer64));
             claims.Add(new Claim(nameof(user.SecurityStamp), user.SecurityStamp!));
             claims.Add(new Claim("UserId", user.Id));
-            claims.Add(new Claim("TenantId", tenantId.ToString()));
+            claims.Add(new Claim("TenantId", tenantId));
             claims.Add(new Claim("TenantName", tenantName));
             claims.Add(new Claim("UserName", user.UserName));
 
@@ -400,7 +400,7 @@ namespace Identity.Application.Services
         private List<Claim> CreateRefreshTokenClaims(string userId, string tenantId)
         {
             var userIdClaim = new Claim(IdentityClaimsEnum.UserId.ToString(), userId);
-            var tenantIdClaim = new Claim(IdentityClaimsEnum.TenantId.ToString(), tenantId.ToString());
+            var tenantIdClaim = new Claim(IdentityClaimsEnum.TenantId.ToString(), tenantId);
 
             var claims = new List<Claim>
             {
@@ -436,11 +436,10 @@ namespace Identity.Application.Services
                 new Claim(nameof(user.SecurityStamp), user.SecurityStamp!),
                 new Claim("UserId", user.Id)
             };
-            var result = await _userManager.AddClaimsAsync(user, claims);
-            return result;
+            return await _userManager.AddClaimsAsync(user, claims);
         }
 
-        private async Task<TokenResponseDto> CreateLoginResponse(User user, List<TenantInfoDto> tenants, string tenantId, string tenantName, string CountryCode, string stakeholderType)
+        private async Task<TokenResponseDto> CreateLoginResponse(User user, List<TenantInfoDto> tenants, string tenantId, string tenantName, string countryCode, string stakeholderType)
         {
             var response = new TokenResponseDto();
             var owner = await UnitOfWork.OwnerRepository.GetByTenantId(tenants.First().TenantId);
@@ -451,7 +450,7 @@ namespace Identity.Application.Services
             response.UserName = user.UserName!;
             response.RefreshToken = CreateJwt(CreateRefreshTokenClaims(user.Id, tenantId), JWTSettings.RefreshTokenTokenDurationInHours * 60);
             response.FullName = user.FullName!;
-            response.CountryCode = CountryCode;
+            response.CountryCode = countryCode;
             response.Type = stakeholderType;
 
             response.ForcePasswordReset = PasswordStateHelper.RequiresReset(user.PasswordState);
@@ -478,8 +477,7 @@ namespace Identity.Application.Services
             };
             jwtTokenHandler.ValidateToken(jwt, validationParameters, out var validatedToken);
             var token = (JwtSecurityToken)validatedToken;
-            var claimsList = token.Claims.ToList();
-            return claimsList;
+            return token.Claims.ToList();
         }
 
         public async Task<List<Tenant>> GetAllFacilities()
