@@ -29,14 +29,14 @@ public class TokenHandler : ITokenHandler
         {
             // Claim types are matched against the enum member names, such as "UserId", and not
             // against their numeric values.
-            UserId = user?.Claims?.FirstOrDefault(x => x.Type == IdentityClaimsEnum.UserId.ToString())?.Value?.ToString() ?? string.Empty;
-            TenantId = user?.Claims?.FirstOrDefault(x => x.Type == IdentityClaimsEnum.TenantId.ToString())?.Value?.ToString() ?? string.Empty;
-            OwnerId = user?.Claims?.FirstOrDefault(x => x.Type == IdentityClaimsEnum.OwnerId.ToString())?.Value?.ToString() ?? string.Empty;
-            UserName = user?.Claims?.FirstOrDefault(x => x.Type == IdentityClaimsEnum.UserName.ToString())?.Value?.ToString() ?? string.Empty;
+            UserId = user?.Claims?.FirstOrDefault(x => x.Type == IdentityClaimsEnum.UserId.ToString())?.Value ?? string.Empty;
+            TenantId = user?.Claims?.FirstOrDefault(x => x.Type == IdentityClaimsEnum.TenantId.ToString())?.Value ?? string.Empty;
+            OwnerId = user?.Claims?.FirstOrDefault(x => x.Type == IdentityClaimsEnum.OwnerId.ToString())?.Value ?? string.Empty;
+            UserName = user?.Claims?.FirstOrDefault(x => x.Type == IdentityClaimsEnum.UserName.ToString())?.Value ?? string.Empty;
             // A missing or unparseable ClientType claim falls back to User. A numeric string such
             // as "1" also parses, to Server.
-            ClientType = System.Enum.TryParse(user?.Claims?.FirstOrDefault(x => x.Type == IdentityClaimsEnum.ClientType.ToString())?.Value?.ToString() ?? string.Empty , out ClientType clientType) ? clientType : ClientType.User;
-            ClientId = user?.Claims?.FirstOrDefault(x => x.Type == IdentityClaimsEnum.ClientId.ToString())?.Value?.ToString() ?? string.Empty;
+            ClientType = System.Enum.TryParse(user?.Claims?.FirstOrDefault(x => x.Type == IdentityClaimsEnum.ClientType.ToString())?.Value ?? string.Empty , out ClientType clientType) ? clientType : ClientType.User;
+            ClientId = user?.Claims?.FirstOrDefault(x => x.Type == IdentityClaimsEnum.ClientId.ToString())?.Value ?? string.Empty;
         }
     }
 }

@@ -19,11 +19,11 @@ public static class LocalizerHelper
             throw new NullReferenceException("Register the ServiceProvider");
         // The localizer is keyed by the enum type, so each enum needs its own resource set, and
         // the enum member name is the lookup key.
-        var _localizer = ServiceProvider.GetService<IStringLocalizer<TEnum>>();
-        if (_localizer == null)
+        var localizer = ServiceProvider.GetService<IStringLocalizer<TEnum>>();
+        if (localizer == null)
             throw new Exception("Can't instantiate IStringLocalizer object");
 
-        string localizedValue = _localizer[@enum.ToString()!].Value;
+        string localizedValue = localizer[@enum.ToString()!].Value;
 
         for (int i = 0; i < parameters.Length; i++)
         {

@@ -1,5 +1,6 @@
 using Application.Utilities;
 using Identity.Common.Dto;
+using Identity.Domain.Enum;
 
 namespace Identity.Api.Extensions
 {
@@ -40,6 +41,6 @@ namespace Identity.Api.Extensions
         /// Code 1 is success; any other code is Unprocessable.
         /// </summary>
         public static TOut Match<T, TOut>(this ResponseDto<T> response, Func<T, TOut> onSuccess, Func<Error, TOut> onFailure) =>
-            response.Code == 1 ? onSuccess(response.Data) : onFailure(new Error(ErrorType.Unprocessable, response.Message));
+            response.Code == (int)ActionStatusEnum.Success ? onSuccess(response.Data) : onFailure(new Error(ErrorType.Unprocessable, response.Message));
     }
 }

@@ -111,7 +111,7 @@ namespace Identity.Api.Controllers.Users
 
 
 
-        [Authorize(Policy = $"Authentication:UpdatePassword")]
+        [Authorize(Policy = "Authentication:UpdatePassword")]
         [HttpPost("reset-password/user")]
         public async Task<IActionResult> ResetPassword(ResetPasswordRequestDto request)
         {
